@@ -5,6 +5,7 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Editor;
 using LorneRel.Scene;
+using Material = LorneRel.Scene.Material;
 using SlimDX.Windows;
 
 namespace LorneRel.Effects

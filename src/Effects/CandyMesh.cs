@@ -1,6 +1,7 @@
 using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Scene;
+using Material = LorneRel.Scene.Material;
 
 namespace LorneRel.Effects
 {

@@ -4,6 +4,7 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Editor;
 using LorneRel.Scene;
+using Material = LorneRel.Scene.Material;
 using Color = SlimDX.Color4;
 
 namespace LorneRel.Effects

@@ -6,7 +6,6 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Scene;
 using LorneRel.Editor;
-using LorneRel.Timeline;
 
 using Math = System.Math;
 using Color = SlimDX.Color4;

@@ -4,6 +4,7 @@ using System.Linq;
 using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Scene;
+using Material = LorneRel.Scene.Material;
 using LorneRel.Editor;
 
 namespace LorneRel.Effects

@@ -4,6 +4,7 @@ using System.Linq;
 using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Scene;
+using Material = LorneRel.Scene.Material;
 using Color = SlimDX.Color4;
 using Vector3 = SlimDX.Vector3;
 using LorneRel.Editor;

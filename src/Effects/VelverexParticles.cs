@@ -3,7 +3,6 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using Color = SlimDX.Color4;
 using LorneRel.Editor;
-using LorneRel.Timeline;
 
 namespace LorneRel.Effects {
 	/// <summary>

@@ -25,17 +25,17 @@ namespace LorneRel.Scene
         public EffectWrapper(Effect effect)
         {
             Effect = effect;
-            World = effect.GetParameter("World", 0);
-            View = effect.GetParameter("View", 0);
-            Projection = effect.GetParameter("Projection", 0);
-            NormalMatrix = effect.GetParameter("NormalMatrix", 0);
-            WVP = effect.GetParameter("WVP", 0);
-            VP = effect.GetParameter("VP", 0);
-            Texture = effect.GetParameter("Texture", 0);
-            DepthTexture = effect.GetParameter("DepthTexture", 0);
-            Time = effect.GetParameter("Time", 0);
-            Lights = effect.GetParameter("Lights", 0);
-            CameraPosition = effect.GetParameter("CameraPosition", 0);
+            World = effect.GetParameter(null, "World");
+            View = effect.GetParameter(null, "View");
+            Projection = effect.GetParameter(null, "Projection");
+            NormalMatrix = effect.GetParameter(null, "NormalMatrix");
+            WVP = effect.GetParameter(null, "WVP");
+            VP = effect.GetParameter(null, "VP");
+            Texture = effect.GetParameter(null, "Texture");
+            DepthTexture = effect.GetParameter(null, "DepthTexture");
+            Time = effect.GetParameter(null, "Time");
+            Lights = effect.GetParameter(null, "Lights");
+            CameraPosition = effect.GetParameter(null, "CameraPosition");
         }
 
         public void SetupCamera(Camera camera)

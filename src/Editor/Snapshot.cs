@@ -1,0 +1,6 @@
+namespace LorneRel.Editor
+{
+    public class Snapshot
+    {
+    }
+}

@@ -1,0 +1,30 @@
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace LorneRel.Editor
+{
+    public class StringControl : PropertyControl
+    {
+        public TextBox TextBox;
+
+        public StringControl()
+        {
+            TextBox = new TextBox();
+            TextBox.Location = new Point(0, 18);
+            TextBox.Width = 280;
+            TextBox.TextChanged += delegate
+            {
+                if (propertyInfo != null)
+                    Value = TextBox.Text;
+            };
+            Controls.Add(TextBox);
+        }
+
+        public override void SetSubject(DemoEffect demoEffect, PropertyInfo propertyInfo)
+        {
+            TextBox.Text = (string)propertyInfo.GetValue(demoEffect, null);
+            base.SetSubject(demoEffect, propertyInfo);
+        }
+    }
+}
