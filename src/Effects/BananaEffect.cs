@@ -109,7 +109,7 @@ namespace LorneRel.Effects
                           new Color4(1, 0.1f, 0.1f, 0.1f), 0);
 
             // load the animation stuff
-            frame = Frame.LoadHierarchyFromX(device, "Content/Meshes/selnevex-on-ball-2.X", MeshFlags.Managed, new DefaultAllocateHierarchy(), null, out animationController);
+            frame = Frame.LoadHierarchyFromX(device, "Content/Meshes/selnevex-on-ball-2.x", MeshFlags.Managed, new DefaultAllocateHierarchy(), null, out animationController);
             animationSet = animationController.GetAnimationSet(0);
 
 

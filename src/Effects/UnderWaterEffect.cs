@@ -175,7 +175,7 @@ namespace LorneRel.Effects
             pointTexture = Texture.FromFile(device, "Content/Textures/particle.dds");
 
             seaBedTexture = Texture.FromFile(device, "Content/Textures/seabed.png");
-            seaBedStonesTexture = Texture.FromFile(device, "Content/Textures/GolemTexture.png");
+            seaBedStonesTexture = Texture.FromFile(device, "Content/Textures/golemtexture.png");
             seaBed = Mesh.FromFile(device, "Content/Meshes/seafloor1.X", MeshFlags.Dynamic);
 
             meshShader = DemoUtil.LoadEffect(device, "Shaders/MeshShader.fx");
@@ -193,7 +193,7 @@ namespace LorneRel.Effects
                 }
             }
 
-            noise = Texture.FromFile(device, "Content/Textures/Noise.png");
+            noise = Texture.FromFile(device, "Content/Textures/noise.png");
 
             godRays = Mesh.FromFile(device, "Content/Meshes/godRays1.x", MeshFlags.Dynamic);
             ExtendedMaterial[] materials2 = godRays.GetMaterials();

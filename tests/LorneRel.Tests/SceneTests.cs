@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Linq;
+using SlimDX;
+using SlimDX.Direct3D9;
+using LorneRel.Effects;
+using Xunit;
+
+namespace LorneRel.Tests
+{
+    /// <summary>
+    /// One Demo made and loaded as Main does it, with what its loading printed.
+    /// </summary>
+    public class LoadedDemo
+    {
+        public Demo Demo;
+        public string LoadOutput;
+
+        public LoadedDemo()
+        {
+            Demo = Setup.MakeDemo();
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Demo.Load();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            LoadOutput = output.ToString();
+        }
+
+        public T Scene<T>() where T : DemoEffect
+        {
+            return (T)Demo.Player.Effects.First(instance => instance.Effect is T).Effect;
+        }
+    }
+
+    /// <summary>
+    /// Each scene renders frames at growing times on the placeholder content without an
+    /// exception, and one value it computed is read back from its effect.
+    /// </summary>
+    public class SceneTests : IClassFixture<LoadedDemo>
+    {
+        const float Takt = 0.46153125f;
+        LoadedDemo loaded;
+
+        public SceneTests(LoadedDemo loaded)
+        {
+            this.loaded = loaded;
+        }
+
+        static void RenderFrames(DemoEffect scene, float until)
+        {
+            for (float time = 0; time <= until; time += 0.25f)
+                scene.Render(time, time, 0.25f);
+        }
+
+        static void AssertNear(Vector3 expected, Vector3 actual)
+        {
+            Assert.Equal(expected.X, actual.X, 3);
+            Assert.Equal(expected.Y, actual.Y, 3);
+            Assert.Equal(expected.Z, actual.Z, 3);
+        }
+
+        static Effect MeshShader(DemoEffect scene)
+        {
+            return Setup.Field<Effect>(scene, "meshShader");
+        }
+
+        [Fact]
+        public void LoadingEffectDrawsItsLoadingTexture()
+        {
+            LoadingEffect loading = new LoadingEffect(loaded.Demo.Device);
+            loading.Load();
+            RenderFrames(loading, 1);
+            Assert.Same(Setup.Field<Texture>(loading, "loadingTextureHelvete"), loading.UtilShader.GetValue<Texture>("Texture1"));
+        }
+
+        [Fact]
+        public void SelnevexLogoEffectPlacesLight01AtItsFrame()
+        {
+            SelnevexLogoEffect scene = loaded.Scene<SelnevexLogoEffect>();
+            RenderFrames(scene, 2);
+            // The light's default position is (100, -100, 100); the frame pair moves it.
+            AssertNear(new Vector3(100, 200, -100), MeshShader(scene).GetValue<Vector3>("Lights[0].Position"));
+        }
+
+        [Fact]
+        public void BananaEffectScrollsTheDisplacementWithTime()
+        {
+            BananaEffect scene = loaded.Scene<BananaEffect>();
+            RenderFrames(scene, 3);
+            Vector2 offset = MeshShader(scene).GetValue<Vector2>("CurrentMaterial.DisplacementOffset");
+            Assert.Equal(0.7f, offset.X, 4);
+            Assert.Equal(0, offset.Y);
+        }
+
+        [Fact]
+        public void KaleidoEffectDrawsTheLastOfTwentyRingsAtNineteenTwentiethsOfATurn()
+        {
+            KaleidoEffect scene = loaded.Scene<KaleidoEffect>();
+            RenderFrames(scene, 2);
+            Matrix world = MeshShader(scene).GetValue<Matrix>("World");
+            Matrix expected = Matrix.RotationY((float)(Math.PI * 2f) / 20 * 19);
+            Assert.Equal(expected.M11, world.M11, 4);
+            Assert.Equal(expected.M13, world.M13, 4);
+            Assert.Equal(expected.M31, world.M31, 4);
+        }
+
+        [Fact]
+        public void RainbowFieldEffectUsesCamera01ForBeatsFourToEightAndCamera02Otherwise()
+        {
+            RainbowFieldEffect scene = loaded.Scene<RainbowFieldEffect>();
+            RenderFrames(scene, 5.5f * Takt);
+            // Camera01 follows its frame pair; Camera02 has no target frame and keeps its default.
+            AssertNear(new Vector3(0, 100, -300), MeshShader(scene).GetValue<Vector3>("CameraPosition"));
+            scene.Render(10 * Takt, 10 * Takt, 0.25f);
+            AssertNear(new Vector3(100, 100, 100), MeshShader(scene).GetValue<Vector3>("CameraPosition"));
+        }
+
+        [Fact]
+        public void UnderWaterEffectSwaysTheCameraWithDemoTime()
+        {
+            UnderWaterEffect scene = loaded.Scene<UnderWaterEffect>();
+            RenderFrames(scene, 2);
+            float t = 2;
+            Vector3 expected = new Vector3((float)Math.Sin(t * 0.2f) * 0.2f, (float)Math.Cos(t * 0.23f) * 0.15f + 1, (float)Math.Cos(t * 0.3f + 2) * 0.5f + 3);
+            AssertNear(expected, MeshShader(scene).GetValue<Vector3>("CameraPosition"));
+        }
+
+        [Fact]
+        public void VelverexParticlesFillsOneTexelPerParticle()
+        {
+            VelverexParticles scene = loaded.Scene<VelverexParticles>();
+            RenderFrames(scene, 1);
+            Color4[] texels = Setup.Field<Effect>(scene, "particleEffect").GetValue<Texture>("PositionTexture").Texels;
+            Assert.Equal(128 * 128, texels.Length);
+            Assert.All(texels, texel =>
+            {
+                Assert.Equal(1, texel.Alpha);
+                Assert.InRange(texel.Red, -1, 1);
+                Assert.InRange(texel.Blue, -1, 1);
+            });
+        }
+
+        [Fact]
+        public void TentacleStarEffectRunsShaderTimeAtATenthOfDemoTime()
+        {
+            TentacleStarEffect scene = loaded.Scene<TentacleStarEffect>();
+            RenderFrames(scene, 3);
+            Assert.Equal(0.3f, Setup.Field<Effect>(scene, "effect").GetValue<float>("Time"), 4);
+        }
+
+        [Fact]
+        public void TeapotEffectTurnsTheTeapotByItsSliders()
+        {
+            TeapotEffect scene = loaded.Scene<TeapotEffect>();
+            scene.RotateX = 0.5f;
+            RenderFrames(scene, 1);
+            Matrix world = Setup.Field<Effect>(scene, "effect").GetValue<Matrix>("World");
+            Matrix expected = Matrix.RotationYawPitchRoll(0.5f, 0, 0);
+            Assert.Equal(expected.M11, world.M11, 4);
+            Assert.Equal(expected.M13, world.M13, 4);
+        }
+
+        [Fact]
+        public void TriangleEffect2PlacesTheLastTriangleOnItsCircle()
+        {
+            TriangleEffect2 scene = loaded.Scene<TriangleEffect2>();
+            RenderFrames(scene, 2);
+            Matrix world = Setup.Field<Effect>(scene, "effect").GetValue<Matrix>("World");
+            // Triangle 9 sits at radius 27, at angle (9 + effectTime) * twist.
+            Assert.Equal((float)Math.Cos((9 + 2) * scene.Twist) * 27, world.M41, 3);
+            Assert.Equal((float)Math.Sin((9 + 2) * scene.Twist) * 27, world.M42, 3);
+        }
+
+        [Fact]
+        public void TestSceneEffectPrintsItsFrameTree()
+        {
+            TestSceneEffect scene = loaded.Scene<TestSceneEffect>();
+            RenderFrames(scene, 1);
+            Assert.Contains(" Scene_Root" + Environment.NewLine + "- Camera01" + Environment.NewLine + "- Camera01_Target", loaded.LoadOutput);
+        }
+
+        [Fact]
+        public void CandyFallEffectAddsTwoCandiesPerTaktAfterFiveTakts()
+        {
+            CandyFallEffect scene = loaded.Scene<CandyFallEffect>();
+            float[] times = { 0, 3 * Takt, 6 * Takt, 7.5f * Takt };
+            int[] counts = { 1, 1, 3, 5 };
+            float last = 0;
+            for (int i = 0; i < times.Length; i++)
+            {
+                scene.Render(times[i], times[i], times[i] - last);
+                last = times[i];
+                Assert.Equal(counts[i], Setup.Field<int>(scene, "currentNumCandies"));
+            }
+        }
+
+        [Fact]
+        public void EndTextEffectRunsShaderTimeAtTwiceEffectTime()
+        {
+            EndTextEffect scene = loaded.Scene<EndTextEffect>();
+            RenderFrames(scene, 3);
+            Assert.Equal(6, MeshShader(scene).GetValue<float>("Time"), 4);
+        }
+    }
+}
