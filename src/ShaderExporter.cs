@@ -225,6 +225,11 @@ namespace LorneRel
 						{
 							currentName = reader.Name;
 						}
+						// An empty element, such as a scene without properties, has no EndElement.
+						if (reader.IsEmptyElement)
+						{
+							currentDepth--;
+						}
 						break;
 					case XmlNodeType.Text:
 						if (currentDepth > 1)
