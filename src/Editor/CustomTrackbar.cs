@@ -29,11 +29,6 @@ namespace LorneRel.Editor
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            // The transparent background takes its pixels from the parent, so the parent is
-            // redrawn each time the slider repaints.
-            if (Parent != null)
-                Parent.Invalidate();
-
             // draw the line bg.
             e.Graphics.FillRectangle(Brushes.DarkGray, new Rectangle(0, Height / 2 - 2, Width, 4));
 

@@ -51,8 +51,8 @@ namespace LorneRel.Editor
             };
 
             Panel = new FlowLayoutPanel();
-            Panel.Location = new Point(0, 55);
-            Panel.Size = new Size(310, 545);
+            Panel.Location = new Point(0, 65);
+            Panel.Size = new Size(310, 535);
             Panel.FlowDirection = FlowDirection.TopDown;
             Panel.WrapContents = false;
             Panel.AutoScroll = true;

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using SlimDX;
 using LorneRel.Editor;
 using LorneRel.Effects;
@@ -120,6 +121,23 @@ namespace LorneRel.Tests
             editor.SeekBar.Value = 2000;
             Assert.InRange(demo.Timer.GetElapsedTime(), 10000, 10500);
             Assert.Equal(10000 * 44100 / 1000, demo.Music.CurrentPlayPosition);
+        }
+
+        [Fact]
+        public void DemoPlaysToItsEndWithTheEditorWindowOpen()
+        {
+            Demo demo = Setup.MakeDemo();
+            EditorForm editor = new EditorForm(demo);
+            editor.Show();
+            demo.Seek(99000);
+            // Painting the editor must not keep the message pump from returning to the demo.
+            using (new System.Threading.Timer(delegate { Console.WriteLine("The demo did not end"); Environment.Exit(1); }, null, 60000, Timeout.Infinite))
+            {
+                demo.Run();
+            }
+            Assert.True(demo.Form.IsDisposed);
+            // EndTextEffect's BlurSize, Fogginess and FogColor.
+            Assert.Equal(3, editor.Panel.Controls.Count);
         }
     }
 }
