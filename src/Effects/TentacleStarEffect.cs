@@ -142,7 +142,7 @@ namespace LorneRel.Effects
 			
 			Vector3 camPos = new Vector3(50.0f, 200, 110);
 
-			SetupCamera(effect, camPos, new Vector3(0.0f, 0.0f, 0.0f), Vector3.UnitY, 35.0f, width / height);
+			SetupCamera(effect, camPos, new Vector3(0.0f, 0.0f, 0.0f), Vector3.UnitY, 35.0f, (float)width / height);
 			
 			SetupLight(effect, 1, 0.2f, new Vector3(150, 300, 300), new Vector3(0, 0, 0), new Color4(1.0f, 1.0f, 1.0f, 0.5f), 0.1f, new Color4(1.0f, 1.0f, 1.0f, 1.0f), 10);
 			// The second light's intensity flickers between 0.5 and 1.5.

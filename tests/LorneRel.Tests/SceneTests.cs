@@ -148,11 +148,12 @@ namespace LorneRel.Tests
         }
 
         [Fact]
-        public void TentacleStarEffectRunsShaderTimeAtATenthOfDemoTime()
+        public void TentacleStarEffectProjectsAtTheWindowsAspect()
         {
             TentacleStarEffect scene = loaded.Scene<TentacleStarEffect>();
             RenderFrames(scene, 3);
-            Assert.Equal(0.3f, Setup.Field<Effect>(scene, "effect").GetValue<float>("Time"), 4);
+            Matrix projection = Setup.Field<Effect>(scene, "effect").GetValue<Matrix>("Projection");
+            Assert.Equal(800f / 600f, projection.M22 / projection.M11, 4);
         }
 
         [Fact]
