@@ -11,7 +11,7 @@ namespace LorneRel.Editor
     public class PropertyControl : UserControl
     {
         private Label label;
-        protected DemoEffect demoEffect;
+        private DemoEffect demoEffect;
         protected PropertyInfo propertyInfo;
 
         public PropertyControl()
