@@ -15,8 +15,7 @@ namespace LorneRel.Editor
         public ColorControl()
         {
             button = new Button();
-            button.Location = new Point(0, 18);
-            button.Size = new Size(280, 20);
+            button.Height = 20;
             button.Click += delegate
             {
                 using (ColorDialog dialog = new ColorDialog())
@@ -26,7 +25,7 @@ namespace LorneRel.Editor
                         SetColor(dialog.Color);
                 }
             };
-            Controls.Add(button);
+            AddEditor(button);
         }
 
         public override void SetSubject(DemoEffect demoEffect, PropertyInfo propertyInfo)

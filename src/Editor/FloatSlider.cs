@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Reflection;
 
 namespace LorneRel.Editor
@@ -16,15 +15,13 @@ namespace LorneRel.Editor
         public FloatSlider()
         {
             Trackbar = new CustomTrackbar();
-            Trackbar.Location = new Point(0, 18);
-            Trackbar.Width = 280;
             Trackbar.ValueChanged += delegate
             {
                 // bounds is null while SetSubject places the marker, so that does not write.
                 if (bounds != null)
                     Value = bounds.Minimum + (bounds.Maximum - bounds.Minimum) * Trackbar.Value / Trackbar.Maximum;
             };
-            Controls.Add(Trackbar);
+            AddEditor(Trackbar);
         }
 
         public override void SetSubject(DemoEffect demoEffect, PropertyInfo propertyInfo)

@@ -22,6 +22,16 @@ namespace LorneRel.Editor
             Size = new Size(280, 40);
         }
 
+        /// <summary>
+        /// Places the control that edits the value under the label.
+        /// </summary>
+        protected void AddEditor(Control editor)
+        {
+            editor.Location = new Point(0, 18);
+            editor.Width = 280;
+            Controls.Add(editor);
+        }
+
         public virtual void SetSubject(DemoEffect demoEffect, PropertyInfo propertyInfo)
         {
             this.demoEffect = demoEffect;

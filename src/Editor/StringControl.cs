@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -11,14 +10,12 @@ namespace LorneRel.Editor
         public StringControl()
         {
             TextBox = new TextBox();
-            TextBox.Location = new Point(0, 18);
-            TextBox.Width = 280;
             TextBox.TextChanged += delegate
             {
                 if (propertyInfo != null)
                     Value = TextBox.Text;
             };
-            Controls.Add(TextBox);
+            AddEditor(TextBox);
         }
 
         public override void SetSubject(DemoEffect demoEffect, PropertyInfo propertyInfo)
