@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -35,6 +36,9 @@ namespace LorneRel.Editor
             load.Location = new Point(85, 5);
             load.Click += delegate
             {
+                // Before the first Save there is no file; every value stays as it is.
+                if (!File.Exists("DemoSettings.xml"))
+                    return;
                 demo.Player.LoadSettings();
                 // The controls are made again so that they show the loaded values.
                 shownEffect = null;
@@ -51,8 +55,9 @@ namespace LorneRel.Editor
             };
 
             Panel = new FlowLayoutPanel();
-            Panel.Location = new Point(0, 65);
-            Panel.Size = new Size(310, 535);
+            // The trackbar keeps its own height, so the panel starts where the seek bar ends.
+            Panel.Location = new Point(0, SeekBar.Bottom);
+            Panel.Size = new Size(310, ClientSize.Height - SeekBar.Bottom);
             Panel.FlowDirection = FlowDirection.TopDown;
             Panel.WrapContents = false;
             Panel.AutoScroll = true;

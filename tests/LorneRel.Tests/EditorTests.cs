@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using SlimDX;
 using LorneRel.Editor;
 using LorneRel.Effects;
@@ -103,6 +104,29 @@ namespace LorneRel.Tests
         }
 
         [Fact]
+        public void LoadButtonWithoutASavedFileLeavesTheValuesAsTheyAre()
+        {
+            TriangleEffect2 scene = loaded.Scene<TriangleEffect2>();
+            EditorForm editor = new EditorForm(loaded.Demo);
+            editor.Show();
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                scene.Twist = 0.625f;
+                editor.Controls.OfType<Button>().First(button => button.Text == "Load").PerformClick();
+                Assert.Equal(0.625f, scene.Twist);
+            }
+            finally
+            {
+                editor.Close();
+                Directory.SetCurrentDirectory(Setup.Src);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void EditorWindowShowsThePlayingScenesControlsAndSeeksWithinIt()
         {
             Demo demo = loaded.Demo;
@@ -111,6 +135,8 @@ namespace LorneRel.Tests
             demo.Player.Render(0);
             editor.UpdateControls();
             Assert.Equal(11, editor.Panel.Controls.Count);
+            // The seek bar covers no control's name.
+            Assert.True(editor.Panel.Top >= editor.SeekBar.Bottom);
             Assert.Equal(8000, editor.SeekBar.Maximum);
 
             demo.Player.Render(8001);
