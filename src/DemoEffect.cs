@@ -279,6 +279,18 @@ namespace LorneRel
 		}
 
 		/// <summary>
+		/// A render target cannot be locked, so the values are filled into a system-memory texture
+		/// of the same size and format and copied over.
+		/// </summary>
+		public void FillRenderTarget(Texture target, int size, Format format, Fill2DCallback fill)
+		{
+			Texture source = new Texture(device, size, size, 1, Usage.None, format, Pool.SystemMemory);
+			source.Fill(fill);
+			device.UpdateTexture(source, target);
+			source.Dispose();
+		}
+
+		/// <summary>
 		/// Builds a vertex buffer with a quad in it, at the specified position and of the dimension (width and height)
 		/// The origin is thus in the upper left corner
 		/// </summary>

@@ -60,7 +60,7 @@ namespace LorneRel
             if (num <= ramp && num >= 0)
             {
 
-                float o = (float)Math.Sin(((num / ramp) * pi) - (pi / 2));
+                float o = (float)Math.Sin(((num / ramp) * pi) - (pi / 2)) / 2.0f + 0.5f;
 
                 return o;
             }
@@ -70,7 +70,7 @@ namespace LorneRel
             }
             else if (num >= 1 - ramp && num <= 1)
             {
-                float o = (float)Math.Sin(((num - 1 - ramp) / ramp) * pi + (pi / 2));
+                float o = (float)Math.Sin(((num - 1 - ramp) / ramp) * pi + (pi / 2)) / 2.0f + 0.5f;
                 return o;
             }
 

@@ -2,6 +2,7 @@ namespace LorneRel
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.Reflection;
 	using System.Windows.Forms;
 	using System.Xml;
@@ -182,7 +183,7 @@ namespace LorneRel
 
 							top.WriteStartElement(prop.Name);
 
-							top.WriteString(prop.GetValue(instance.Effect, null).ToString());						
+							top.WriteString(Convert.ToString(prop.GetValue(instance.Effect, null), CultureInfo.InvariantCulture));						
 
 
 							top.WriteEndElement();
@@ -258,9 +259,9 @@ namespace LorneRel
 													if (prop.PropertyType == typeof(float))
 													{														
 														// Only float and string properties are restored;
-														// float.Parse uses the current culture, matching the
-														// ToString used when saving.
-														prop.SetValue(instance.Effect, float.Parse(reader.Value), null);
+														// floats are saved and read in the invariant culture,
+														// so a file reads the same under any regional setting.
+														prop.SetValue(instance.Effect, float.Parse(reader.Value, CultureInfo.InvariantCulture), null);
 														Console.WriteLine("Loading: " + reader.Value + " to " + currentName + " float");
 													}
 													if (prop.PropertyType == typeof(string))
@@ -284,6 +285,7 @@ namespace LorneRel
 				}
 
 			}
+			reader.Close();
 			Console.WriteLine("Loading done!");
 		}
 	}

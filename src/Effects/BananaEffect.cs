@@ -239,9 +239,9 @@ namespace LorneRel.Effects
         public void RecursiveDraw(Effect effect, Frame frame, Matrix incoming) {
              
             
-            // The parent's accumulated transform is multiplied by this frame's local matrix and
+            // This frame's local matrix is multiplied by the parent's accumulated transform and
             // handed down, so every node is drawn in world space.
-            Matrix m = incoming  * frame.TransformationMatrix;
+            Matrix m = frame.TransformationMatrix * incoming;
             for (Frame next = frame.FirstChild; next != null; next = next.Sibling)
             {
                 RecursiveDraw(effect, next, m);

@@ -129,7 +129,7 @@ namespace LorneRel.Effects
             light.Set(new Vector3(-10, -10, -100), Vector3.Zero, new Color4(1.0f, 0.6f, 0.6f, 0.6f), Deg2Rad(35), 0.1f, 200);
             // light 2
             light2 = new Scene.Light(1, meshShader);
-            light.Set(new Vector3(10, 10, 100), Vector3.Zero, new Color4(1.0f, 2.6f, 2.6f, 2.6f), Deg2Rad(35), 0.1f, 200);
+            light2.Set(new Vector3(10, 10, 100), Vector3.Zero, new Color4(1.0f, 2.6f, 2.6f, 2.6f), Deg2Rad(35), 0.1f, 200);
 
             material = new Scene.Material(123, meshShader);
 
@@ -176,7 +176,7 @@ namespace LorneRel.Effects
             // Graphichull style!
             meshShader.Technique = "SimpleTechnique";
 
-            // The lights are set again every frame because DrawCred moves light during the
+            // The lights are set again every frame because DrawCred moves both during the
             // previous frame.
             light.Set(new Vector3(-10, -10, -100), Vector3.Zero, new Color4(1.0f, 0.6f, 0.6f, 0.6f), Deg2Rad(35), 0.1f, 200);
             light2.Set(new Vector3(10, 10, 100), Vector3.Zero, new Color4(1.0f, 2.6f, 2.6f, 2.6f), Deg2Rad(35), 0.1f, 200);
@@ -300,7 +300,7 @@ namespace LorneRel.Effects
             material.SetupMaterial();
 
             light.Set(new Vector3(0, 3f, -9), Vector3.Zero, new Color4(1.0f, 1.0f, 1.0f, 1.0f), Deg2Rad(35), 0.1f, 200);
-            light.Set(new Vector3(10, 10, 10), Vector3.Zero, new Color4(1.0f, 0.6f, 0.6f, 0.6f), Deg2Rad(35), 0.1f, 200);
+            light2.Set(new Vector3(10, 10, 10), Vector3.Zero, new Color4(1.0f, 0.6f, 0.6f, 0.6f), Deg2Rad(35), 0.1f, 200);
 
             light.SetupLight(Matrix.Identity);
             light2.SetupLight(Matrix.Identity);
@@ -357,7 +357,7 @@ namespace LorneRel.Effects
                 device.SetRenderState(RenderState.CullMode, SlimDX.Direct3D9.Cull.None);
 
                 // Get base materials (credit textures is just one bugggie material, get it right-way)
-                ExtendedMaterial[] mtrls = credAlneno.GetMaterials();
+                ExtendedMaterial[] mtrls = credSeldeno.GetMaterials();
 
                 // Draw all the subsets
                 for (int i = 0; i < mtrls.Length; i++)

@@ -259,6 +259,9 @@ namespace LorneRel.Effects {
             meshShader.SetValue<float>("FilterRadiusUV", filterRadiusUV);
             meshShader.SetValue<float>("Bias", bias);
 
+            // Advanced once per frame, so the shadow and colour passes draw the same pose.
+            animationController.AdvanceTime(elapsedTime, null);
+
             // The shadow pass must come first; the colour pass samples ShadowMapTexture from it.
             screenRenderTarget.BeginScene(shadowTexture.GetSurfaceLevel(0), screenViewPort);
 
@@ -315,10 +318,6 @@ namespace LorneRel.Effects {
 			material.DisplacementScale = new Vector2(-0.9f, 1f);
 			material.DisplacementAmount = 1 + distort;
 			material.SetupMaterial();
-			
-			// DrawScene runs twice per frame, so the animation advances by 2 * elapsedTime each
-			// frame.
-			animationController.AdvanceTime(elapsedTime, null);
 			
 			int n = 20; //number of banana circles
 			

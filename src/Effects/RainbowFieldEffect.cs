@@ -382,7 +382,7 @@ namespace LorneRel.Effects
         /// </summary>
         public void RecursiveDraw(Effect effect, Frame frame, Matrix incoming)
         {
-            Matrix combined = incoming * frame.TransformationMatrix;
+            Matrix combined = frame.TransformationMatrix * incoming;
             Frame child = frame.FirstChild;
             while (child != null)
             {
@@ -392,8 +392,7 @@ namespace LorneRel.Effects
 
             if (frame.MeshContainer != null && frame.MeshContainer.MeshData != null)
             {
-                // The per-frame texture choice is overwritten below by the per-subset reset of
-                // DiffuseTexture, so every subset draws untextured.
+                // Frames named as lines are drawn displaced and textured, the others plain.
                 if (frame.Name.Contains("Line"))
                 {
                     material.DisplacementAmount = 5;
@@ -416,7 +415,6 @@ namespace LorneRel.Effects
                 {
                     this.material.Diffuse = materials[i].MaterialD3D.Diffuse;
                     this.material.SelfIllumination = new Color4(0, 0, 0, 0);
-                    this.material.DiffuseTexture = null;
                     this.material.SetupMaterial();
                     effect.Begin();
                     effect.BeginPass(0);

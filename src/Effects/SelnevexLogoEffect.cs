@@ -295,12 +295,12 @@ namespace LorneRel.Effects
         }
 
         /// <summary>
-        /// Draws children before the frame's own mesh, passing each child the parent's transform
-        /// multiplied by its local matrix.
+        /// Draws children before the frame's own mesh, passing each child its local matrix
+        /// multiplied by the parent's transform.
         /// </summary>
         public void RecursiveDraw(Effect effect, Frame frame, Matrix incoming)
         {
-            Matrix transformed = incoming * frame.TransformationMatrix;
+            Matrix transformed = frame.TransformationMatrix * incoming;
 
             for (Frame sibling = frame.FirstChild; sibling != null; sibling = sibling.Sibling)
             {
@@ -336,9 +336,6 @@ namespace LorneRel.Effects
                     material.Diffuse = fmesh[i].MaterialD3D.Diffuse;
                     material.SelfIllumination = new Color4(0.0f, 0.0f, 0.0f, 0.0f);
                     material.Gloss = 10f;
-                    // This clears the texture chosen just above, so every subset draws untextured
-                    // regardless of the frame name.
-                    material.DiffuseTexture = null;
 
                     material.SetupMaterial();
                     effect.Begin();

@@ -272,12 +272,12 @@ namespace LorneRel.Effects
         }
 
         /// <summary>
-        /// Children are drawn before the frame's own mesh. The accumulated matrix is incoming times
-        /// the local transform, applied parent to child in that order.
+        /// Children are drawn before the frame's own mesh. The accumulated matrix is the local
+        /// transform times incoming, so a frame's own transform applies before its parent's.
         /// </summary>
         public void RecursiveDraw(Effect effect, Frame frame, Matrix incoming)
         {
-            Matrix total = incoming * frame.TransformationMatrix;
+            Matrix total = frame.TransformationMatrix * incoming;
             for (Frame child = frame.FirstChild; child != null; child = child.Sibling)
             {
                 this.RecursiveDraw(effect, child, total);

@@ -164,13 +164,13 @@ namespace LorneRel.Effects
             }
 
 
-            positionTexture.Fill(FillPosition);
-            velocityTexture.Fill(FillVelocity);
+            FillRenderTarget(positionTexture, pTextureSize, Format.A16B16G16R16F, FillPosition);
+            FillRenderTarget(velocityTexture, pTextureSize, Format.A16B16G16R16F, FillVelocity);
 
-            positionTexture2.Fill(FillPosition2);
+            FillRenderTarget(positionTexture2, pTextureSize, Format.A16B16G16R16F, FillPosition2);
             // The second cloud's velocities come from FillVelocity as well, so FillVelocity2 is
             // never called.
-            velocityTexture2.Fill(FillVelocity);
+            FillRenderTarget(velocityTexture2, pTextureSize, Format.A16B16G16R16F, FillVelocity);
 
             pointTexture = Texture.FromFile(device, "Content/Textures/particle.dds");
 

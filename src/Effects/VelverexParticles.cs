@@ -73,8 +73,8 @@ namespace LorneRel.Effects {
 			}
 			// Initial state must be written after the textures exist and before the first Render,
 			// which reads them.
-			positionTexture.Fill(FillPosition);
-			velocityTexture.Fill(FillVelocity);
+			FillRenderTarget(positionTexture, pTextureSize, Format.A32B32G32R32F, FillPosition);
+			FillRenderTarget(velocityTexture, pTextureSize, Format.A32B32G32R32F, FillVelocity);
 			
 			pointTexture = Texture.FromFile(device, "Content/Textures/particle.dds");
 			Console.WriteLine(PositionColoredTexturedVertex.SizeInBytes);

@@ -104,14 +104,11 @@ namespace LorneRel.Scene
             Effect.SetValue(SelfIlluminationHandle, SelfIllumination);
 
             Effect.SetValue(DisplacementAmountHandle, DisplacementAmount);
-            // Without a displacement texture, offset and scale are not sent either, so the effect
-            // keeps the previous draw's values for them.
-            if (DisplacementTexture != null)
-            {
-                Effect.SetTexture(DisplacementTextureHandle, DisplacementTexture);
-                Effect.SetValue(DisplacementOffsetHandle, DisplacementOffset);
-                Effect.SetValue(DisplacementScaleHandle, DisplacementScale);
-            }
+            // Sent with or without a displacement texture, so no earlier draw's texture, offset or
+            // scale stays bound.
+            Effect.SetTexture(DisplacementTextureHandle, DisplacementTexture);
+            Effect.SetValue(DisplacementOffsetHandle, DisplacementOffset);
+            Effect.SetValue(DisplacementScaleHandle, DisplacementScale);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SlimDX.Direct3D9
     [Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
     public enum PrimitiveType { PointList, TriangleList }
     [Flags] public enum Usage { None = 0, WriteOnly = 8, RenderTarget = 1 }
-    public enum Pool { Default, Managed }
+    public enum Pool { Default, Managed, SystemMemory }
     [Flags] public enum LockFlags { None = 0 }
     public enum Filter { None }
     [Flags] public enum VertexFormat { Xyz = 2, PositionRhw = 4, Diffuse = 0x40, Texture1 = 0x100 }
@@ -83,6 +83,14 @@ namespace SlimDX.Direct3D9
         public void BeginScene() { }
         public void EndScene() { }
         public void Present() { }
+
+        /// <summary>
+        /// Copies what Fill wrote into a system-memory texture to a default-pool texture.
+        /// </summary>
+        public void UpdateTexture(BaseTexture sourceTexture, BaseTexture destinationTexture)
+        {
+            ((Texture)destinationTexture).Texels = ((Texture)sourceTexture).Texels;
+        }
     }
 
     public class RenderToSurface
@@ -92,8 +100,9 @@ namespace SlimDX.Direct3D9
         public void EndScene(Filter mipFilter) { }
     }
 
-    public class BaseTexture
+    public class BaseTexture : IDisposable
     {
+        public void Dispose() { }
     }
 
     public delegate Color4 Fill2DCallback(Vector2 coordinate, Vector2 texelSize);
@@ -101,16 +110,18 @@ namespace SlimDX.Direct3D9
     public class Texture : BaseTexture
     {
         int width, height;
+        Pool pool;
 
         /// <summary>
-        /// What Fill wrote, row by row; null until Fill runs.
+        /// What Fill wrote, row by row, or what UpdateTexture copied; null until then.
         /// </summary>
-        public Color4[] Texels { get; private set; }
+        public Color4[] Texels { get; internal set; }
 
         public Texture(Device device, int width, int height, int levelCount, Usage usage, Format format, Pool pool)
         {
             this.width = width;
             this.height = height;
+            this.pool = pool;
         }
 
         public static Texture FromFile(Device device, string fileName)
@@ -126,10 +137,13 @@ namespace SlimDX.Direct3D9
         }
 
         /// <summary>
-        /// Calls the callback once per texel with the texel centre and the texel size.
+        /// Calls the callback once per texel with the texel centre and the texel size. As in
+        /// Direct3D 9, a default-pool texture cannot be locked, so it cannot be filled.
         /// </summary>
         public void Fill(Fill2DCallback callback)
         {
+            if (pool == Pool.Default)
+                throw new Direct3D9Exception("D3DERR_INVALIDCALL: a default-pool texture cannot be locked");
             Vector2 texelSize = new Vector2(1.0f / width, 1.0f / height);
             Texels = new Color4[width * height];
             for (int y = 0; y < height; y++)

@@ -38,6 +38,16 @@ namespace LorneRel.Tests
         }
 
         [Fact]
+        public void InOutEasesFromZeroToOneAndBackToZero()
+        {
+            Assert.Equal(0, DemoUtil.InOut(0, 0.25f), 4);
+            Assert.Equal(0.5f, DemoUtil.InOut(0.125f, 0.25f), 4);
+            Assert.Equal(1, DemoUtil.InOut(0.5f, 0.25f), 4);
+            Assert.Equal(0.5f, DemoUtil.InOut(0.875f, 0.25f), 4);
+            Assert.Equal(0, DemoUtil.InOut(1, 0.25f), 4);
+        }
+
+        [Fact]
         public void MusicBufferHoldsTheDecodedOggInTheFilesFormat()
         {
             Demo demo = Setup.MakeDemo();

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -98,6 +99,34 @@ namespace LorneRel.Tests
             }
             finally
             {
+                Directory.SetCurrentDirectory(Setup.Src);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void SettingsSavedUnderOneCultureLoadUnderAnotherAndLoadingReleasesTheFile()
+        {
+            TriangleEffect2 scene = loaded.Scene<TriangleEffect2>();
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            Directory.SetCurrentDirectory(folder);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                scene.Twist = 0.375f;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                loaded.Demo.Player.SaveSettings();
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                scene.Twist = -1;
+                loaded.Demo.Player.LoadSettings();
+                Assert.Equal(0.375f, scene.Twist);
+                // Save right after Load writes the same file again.
+                loaded.Demo.Player.SaveSettings();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
                 Directory.SetCurrentDirectory(Setup.Src);
                 Directory.Delete(folder, true);
             }

@@ -4,6 +4,7 @@ using System.Linq;
 using SlimDX;
 using SlimDX.Direct3D9;
 using LorneRel.Effects;
+using Material = LorneRel.Scene.Material;
 using Xunit;
 
 namespace LorneRel.Tests
@@ -71,6 +72,21 @@ namespace LorneRel.Tests
             return Setup.Field<Effect>(scene, "meshShader");
         }
 
+        /// <summary>
+        /// Draws, through the scene's RecursiveDraw, a parent frame turned a quarter turn about Y
+        /// with a child one unit along X that holds the scene's own mesh.
+        /// </summary>
+        static Effect DrawNestedFrame(DemoEffect scene, string childName)
+        {
+            Frame mesh = Setup.Field<Frame>(scene, "frame").FirstChild;
+            while (mesh.MeshContainer == null)
+                mesh = mesh.Sibling;
+            Frame child = new Frame { Name = childName, TransformationMatrix = Matrix.Translation(1, 0, 0), MeshContainer = mesh.MeshContainer };
+            Frame parent = new Frame { Name = "Parent", TransformationMatrix = Matrix.RotationY((float)Math.PI / 2), FirstChild = child };
+            scene.GetType().GetMethod("RecursiveDraw").Invoke(scene, new object[] { MeshShader(scene), parent, Matrix.Identity });
+            return MeshShader(scene);
+        }
+
         [Fact]
         public void LoadingEffectDrawsItsLoadingTexture()
         {
@@ -103,12 +119,59 @@ namespace LorneRel.Tests
         public void KaleidoEffectDrawsTheLastOfTwentyRingsAtNineteenTwentiethsOfATurn()
         {
             KaleidoEffect scene = loaded.Scene<KaleidoEffect>();
+            AnimationController animation = Setup.Field<AnimationController>(scene, "animationController");
+            double start = animation.Time;
             RenderFrames(scene, 2);
+            // Nine frames of 0.25 s: the pose advances once a frame, not once a pass.
+            Assert.Equal(start + 2.25, animation.Time, 4);
             Matrix world = MeshShader(scene).GetValue<Matrix>("World");
             Matrix expected = Matrix.RotationY((float)(Math.PI * 2f) / 20 * 19);
             Assert.Equal(expected.M11, world.M11, 4);
             Assert.Equal(expected.M13, world.M13, 4);
             Assert.Equal(expected.M31, world.M31, 4);
+        }
+
+        [Fact]
+        public void RecursiveDrawAppliesAFramesOwnMatrixBeforeItsParents()
+        {
+            DemoEffect[] scenes = { loaded.Scene<BananaEffect>(), loaded.Scene<SelnevexLogoEffect>(), loaded.Scene<KaleidoEffect>(),
+                loaded.Scene<RainbowFieldEffect>(), loaded.Scene<TestSceneEffect>() };
+            foreach (DemoEffect scene in scenes)
+            {
+                // One unit along X, then turned a quarter turn about Y: one unit towards -Z.
+                Matrix world = DrawNestedFrame(scene, "Mesh02").GetValue<Matrix>("World");
+                Assert.Equal(0, world.M41, 4);
+                Assert.Equal(-1, world.M43, 4);
+            }
+        }
+
+        [Fact]
+        public void RecursiveDrawTexturesTheFramesNamedForIt()
+        {
+            SelnevexLogoEffect logo = loaded.Scene<SelnevexLogoEffect>();
+            RainbowFieldEffect field = loaded.Scene<RainbowFieldEffect>();
+            foreach (var named in new[] { Tuple.Create<DemoEffect, string>(logo, "Bananer01"), Tuple.Create<DemoEffect, string>(field, "Line01") })
+            {
+                Effect shader = DrawNestedFrame(named.Item1, named.Item2);
+                Assert.True(shader.GetValue<bool>("CurrentMaterial.UseDiffuseTexture"));
+                Assert.Same(Setup.Field<Texture>(named.Item1, "bananaTexture1"), shader.GetValue<Texture>("DiffuseTexture"));
+            }
+        }
+
+        [Fact]
+        public void MaterialWithoutADisplacementTextureSendsNoEarlierDisplacement()
+        {
+            Effect shader = DemoUtil.LoadEffect(loaded.Demo.Device, "Shaders/SuperShader.fx");
+            Material material = new Material(0, shader);
+            material.Set(new Color4(), Texture.FromFile(loaded.Demo.Device, "Content/Textures/banana-green.png"), new Color4(), 1, new Color4(), 5,
+                Texture.FromFile(loaded.Demo.Device, "Content/Textures/banana-displacement.png"), new Vector2(0.5f, 0), new Vector2(-0.9f, 1));
+            material.SetupMaterial();
+
+            material.Set(new Color4(), new Color4(), 1, new Color4(), 5);
+            material.SetupMaterial();
+            Assert.Null(shader.GetValue<Texture>("DisplacementTexture"));
+            Assert.Equal(new Vector2(0, 0), shader.GetValue<Vector2>("CurrentMaterial.DisplacementOffset"));
+            Assert.Equal(new Vector2(1, 1), shader.GetValue<Vector2>("CurrentMaterial.DisplacementScale"));
         }
 
         [Fact]
