@@ -108,7 +108,7 @@ namespace LorneRel.Effects
                 new Color(1, 0.6f, 0.6f, 0.6f), Deg2Rad(35), 0.1f, 200);
 
             light2 = new Light(1, meshShader);
-            light.Set(new Vector3(10, 10, 100), Vector3.Zero,
+            light2.Set(new Vector3(10, 10, 100), Vector3.Zero,
                 new Color(1, 2.6f, 2.6f, 2.6f), Deg2Rad(35), 0.1f, 200);
 
             material = new Material(123, meshShader);
