@@ -154,49 +154,47 @@ namespace LorneRel
 		/// </summary>
 		public void SaveSettings()
 		{
-			XmlTextWriter top = new XmlTextWriter("DemoSettings.xml", null);
-			top.Formatting = Formatting.Indented;
-			top.WriteStartDocument();
-			top.WriteStartElement("Settings");
+			XmlTextWriter writer = new XmlTextWriter("DemoSettings.xml", null);
+			writer.Formatting = Formatting.Indented;
+			writer.WriteStartDocument();
+			writer.WriteStartElement("Settings");
 
 			foreach (DemoEffectInstance instance in effects)
 			{
 
 				PropertyInfo[] propertyInfos;
 
-				Assembly assembly = Assembly.GetAssembly(typeof(DemoEffect));
-
-				top.WriteStartElement(instance.Name);
+				writer.WriteStartElement(instance.Name);
 
 				propertyInfos = instance.Effect.GetType().GetProperties();
 				foreach (PropertyInfo prop in propertyInfos)
 				{
 
 					object[] attributes = prop.GetCustomAttributes(false);
-					foreach (object op in attributes)
+					foreach (object attribute in attributes)
 					{
 						// Only attributes whose direct base type is EditorControlAttribute count,
 						// so deeper subclasses are skipped.
-						if (op.GetType().BaseType == typeof(EditorControlAttribute))
+						if (attribute.GetType().BaseType == typeof(EditorControlAttribute))
 						{
 
 
-							top.WriteStartElement(prop.Name);
+							writer.WriteStartElement(prop.Name);
 
-							top.WriteString(Convert.ToString(prop.GetValue(instance.Effect, null), CultureInfo.InvariantCulture));						
+							writer.WriteString(Convert.ToString(prop.GetValue(instance.Effect, null), CultureInfo.InvariantCulture));						
 
 
-							top.WriteEndElement();
+							writer.WriteEndElement();
 						}
 					}
 				}
 
-				top.WriteEndElement();
+				writer.WriteEndElement();
 			}
-			top.WriteEndElement();
-			top.WriteEndDocument();
-			top.Flush();
-			top.Close();
+			writer.WriteEndElement();
+			writer.WriteEndDocument();
+			writer.Flush();
+			writer.Close();
 			Console.WriteLine("Saving done!");
 		}
 
@@ -242,17 +240,15 @@ namespace LorneRel
 								{
 									PropertyInfo[] propertyInfos;
 									
-									Assembly assembly = Assembly.GetAssembly(typeof(DemoEffect));
-									
 									propertyInfos = instance.Effect.GetType().GetProperties();
 									foreach (PropertyInfo prop in propertyInfos)
 									{
 										
 
 										object[] attributes = prop.GetCustomAttributes(false);
-										foreach (object op in attributes)
+										foreach (object attribute in attributes)
 										{
-											if (op.GetType().BaseType == typeof(EditorControlAttribute))
+											if (attribute.GetType().BaseType == typeof(EditorControlAttribute))
 											{												
 												if (currentName == prop.Name)
 												{													

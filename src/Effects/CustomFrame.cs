@@ -18,11 +18,11 @@ namespace LorneRel.Effects
         {
 
         }
-        public CustomFrame(string name, string kebba)
+        public CustomFrame(string name, string kebab)
             : base()
         {
             this.Name = name;
-            Kebab = kebba;
+            Kebab = kebab;
         }
 
         public Matrix CustomTransform { get { return customTransform; } set { customTransform = value; } }
@@ -113,11 +113,11 @@ namespace LorneRel.Effects
             {
                 // Reads the raw frame data block of light frames as ASCII and writes it to the
                 // console. Unlock must follow Lock.
-                DataStream xfile =data.Lock();
-                byte[] test = new byte[xfile.Length];
-                xfile.Read(test, 0, (int)xfile.Length);
-                string lew = System.Text.Encoding.ASCII.GetString(test);
-                Console.WriteLine(lew);
+                DataStream stream =data.Lock();
+                byte[] bytes = new byte[stream.Length];
+                stream.Read(bytes, 0, (int)stream.Length);
+                string text = System.Text.Encoding.ASCII.GetString(bytes);
+                Console.WriteLine(text);
                 data.Unlock();
             }
         }
