@@ -496,13 +496,13 @@ namespace LorneRel
 				// one pixel of height.
 				if (vertical)
 				{
-					dx = 1.0f / (float)(width);
+					dx = 1.0f / width;
 					dy = 0;
 				}
 				else
 				{
 					dx = 0;
-					dy = 1.0f / (float)(height);
+					dy = 1.0f / height;
 				}
 
 				// Offsets grow in texture space as 1.5, 3.5 and so on up to 13.5 pixels; for

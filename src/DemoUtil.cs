@@ -20,12 +20,12 @@ namespace LorneRel
                 Application.Exit();
             }
 
-            Effect e3 = null;
+            Effect effect = null;
             string errors = "";
 
             try
             {
-                e3 = Effect.FromFile(device, fileName, null, null, null, SlimDX.Direct3D9.ShaderFlags.None, null, out errors);
+                effect = Effect.FromFile(device, fileName, null, null, null, SlimDX.Direct3D9.ShaderFlags.None, null, out errors);
             }
             catch (Exception e)
             {
@@ -36,7 +36,7 @@ namespace LorneRel
                 Application.Exit();
             }
 
-            return e3;
+            return effect;
 
         }
 
@@ -88,7 +88,7 @@ namespace LorneRel
             if (time <= startTime && time >= startTime - fadeDuration)
             {
                 // fade in
-                float t = 1.0f - (float)(time - startTime) / (float)fadeDuration;
+                float t = 1.0f - (time - startTime) / fadeDuration;
                 float s = (float)Math.Sin((t) * pi - (pi / 2)) / 2.0f + 0.5f;
 
                 return s;
@@ -102,7 +102,7 @@ namespace LorneRel
             else if (time >= endTime && time <= endTime + fadeDuration)
             {
                 // fade out
-                float t = (float)(time - endTime) / (float)fadeDuration;
+                float t = (time - endTime) / fadeDuration;
                 float s = (float)Math.Sin((t) * pi + (pi / 2)) / 2.0f + 0.5f;
                 return s;
             }
@@ -123,7 +123,7 @@ namespace LorneRel
             if (time <= startTime && time >= startTime - fadeDuration)
             {
                 // fade in
-                float t = 1.0f - (float)(time - startTime) / (float)fadeDuration;
+                float t = 1.0f - (time - startTime) / fadeDuration;
                 float s = (float)Math.Sin((t) * pi - (pi / 2)) / 2.0f + 0.5f;
 
                 return s * levelValue + (1 - s) * startValue;
@@ -137,7 +137,7 @@ namespace LorneRel
             else if (time >= endTime && time <= endTime + fadeDuration)
             {
                 // fade out
-                float t = (float)(time - endTime) / (float)fadeDuration;
+                float t = (time - endTime) / fadeDuration;
                 float s = (float)Math.Sin((t) * pi + (pi / 2)) / 2.0f + 0.5f;
                 return s * levelValue + (1 - s) * endValue;
             }
