@@ -173,26 +173,26 @@ namespace LorneRel.Effects
             {
                 if (frame.Name.Contains("Target"))
                 {
-                    string dconstantName = frame.Name.Split('_')[0];
-                    if (lights.ContainsKey(dconstantName))
+                    string key = frame.Name.Split('_')[0];
+                    if (lights.ContainsKey(key))
                     {
-                        lights[dconstantName].FrameTarget = frame;
+                        lights[key].FrameTarget = frame;
                     }
                     else {
-                        Light light = CreateDefaultLight(meshShader, dconstantName);
+                        Light light = CreateDefaultLight(meshShader, key);
                         light.FrameTarget = frame;
                     }
                 }
                 else
                 {
-                    string constantName = frame.Name;
-                    if (lights.ContainsKey(constantName))
+                    string key = frame.Name;
+                    if (lights.ContainsKey(key))
                     {
-                        lights[constantName].FrameLight = frame;
+                        lights[key].FrameLight = frame;
                     }
                     else
                     {
-                        Light light = CreateDefaultLight(meshShader, constantName);
+                        Light light = CreateDefaultLight(meshShader, key);
                         light.FrameLight = frame;
                     }
                 }
@@ -203,28 +203,28 @@ namespace LorneRel.Effects
                 if (frame.Name.Contains("Target"))
                 {
 
-                    string dconstantName = frame.Name.Split('_')[0];
-                    if (cameras.ContainsKey(dconstantName))
+                    string key = frame.Name.Split('_')[0];
+                    if (cameras.ContainsKey(key))
                     {
-                        cameras[dconstantName].FrameTarget = frame;
+                        cameras[key].FrameTarget = frame;
                     }
                     else
                     {
-                        Camera camera = CreateDefaultCamera(meshShader, dconstantName);
+                        Camera camera = CreateDefaultCamera(meshShader, key);
                         camera.FrameTarget = frame;
                     }
                 }
                 else
                 {
-                    string constantName = frame.Name;
-                    if (cameras.ContainsKey(constantName))
+                    string key = frame.Name;
+                    if (cameras.ContainsKey(key))
                     {
 
-                        cameras[constantName].FramePosition = frame;
+                        cameras[key].FramePosition = frame;
                     }
                     else
                     {
-                        Camera camera = CreateDefaultCamera(meshShader, constantName);
+                        Camera camera = CreateDefaultCamera(meshShader, key);
                         camera.FramePosition = frame;
                     }
                 }

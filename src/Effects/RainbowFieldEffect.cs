@@ -298,8 +298,7 @@ namespace LorneRel.Effects
                 // light is created here and its own frame is bound later under the same key.
                 if (frame.Name.Contains("Target"))
                 {
-                    string[] p = frame.Name.Split('_');
-                    string name = p[0];
+                    string name = frame.Name.Split('_')[0];
                     // The non-target branch keys by the full frame name, so a light frame whose
                     // name contains an underscore will not match its target's key.
                     if (lights.ContainsKey(name))
@@ -335,8 +334,7 @@ namespace LorneRel.Effects
             {
                 if (frame.Name.Contains("Target"))
                 {
-                    string[] p = frame.Name.Split('_');
-                    string name = p[0];
+                    string name = frame.Name.Split('_')[0];
                     if (cameras.ContainsKey(name))
                     {
                         cameras[name].FrameTarget = frame;
@@ -448,8 +446,7 @@ namespace LorneRel.Effects
                   this.currentCamera = this.cameras["Camera02"];
             }
             // The animation runs 1.66 times faster than real time.
-            float adv = elapsedTime * 1.66f;
-            this.animationController.AdvanceTime(adv, null);
+            this.animationController.AdvanceTime(elapsedTime * 1.66f, null);
 
             //Szene in die shadow map Texture malen
             screenRenderTarget.BeginScene(shadowTexture.GetSurfaceLevel(0), screenViewPort);

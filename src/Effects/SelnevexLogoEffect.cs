@@ -302,9 +302,9 @@ namespace LorneRel.Effects
         {
             Matrix transformed = frame.TransformationMatrix * incoming;
 
-            for (Frame sibling = frame.FirstChild; sibling != null; sibling = sibling.Sibling)
+            for (Frame child = frame.FirstChild; child != null; child = child.Sibling)
             {
-                RecursiveDraw(effect, sibling, transformed);
+                RecursiveDraw(effect, child, transformed);
             }
 
             if (frame.MeshContainer != null && frame.MeshContainer.MeshData != null)//if it has a mesh draw it
@@ -330,10 +330,10 @@ namespace LorneRel.Effects
 
                 // One effect Begin/End pair is run per subset so each subset's material values are
                 // committed before its draw.
-                var fmesh = frame.MeshContainer.GetMaterials();
-                for (int i = 0; i < fmesh.Length; i++)
+                var materials = frame.MeshContainer.GetMaterials();
+                for (int i = 0; i < materials.Length; i++)
                 {
-                    material.Diffuse = fmesh[i].MaterialD3D.Diffuse;
+                    material.Diffuse = materials[i].MaterialD3D.Diffuse;
                     material.SelfIllumination = new Color4(0.0f, 0.0f, 0.0f, 0.0f);
                     material.Gloss = 10f;
 
