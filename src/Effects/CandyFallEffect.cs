@@ -193,23 +193,23 @@ namespace LorneRel.Effects
 
                     // Beat pulse in 0..1 that nudges the sample time, so the fall speeds up
                     // briefly on each beat.
-                    float spd = (float)DemoUtil.TimeFade((GetBeat(demoTime)) % 1, 0.5f, 0.5f, 0.5f);
+                    float beatPulse = DemoUtil.TimeFade((GetBeat(demoTime)) % 1, 0.5f, 0.5f, 0.5f);
 
-                    float speedF = demoTime + spd * 0.06f;
+                    float beatTime = demoTime + beatPulse * 0.06f;
 
                     // A candy that passes respawnY is respawned at the current sample time.
-                    if (instance.GetPosition(speedF).Y > respawnY)
+                    if (instance.GetPosition(beatTime).Y > respawnY)
                     {
-                        instance.RespawnCandy(speedF, candyMeshes);
+                        instance.RespawnCandy(beatTime, candyMeshes);
                     }
 
-                    Matrix b = instance.GetMatrixPosition(speedF);
-                    Matrix r = instance.GetMatrixRotation(speedF);
+                    Matrix position = instance.GetMatrixPosition(beatTime);
+                    Matrix rotation = instance.GetMatrixRotation(beatTime);
 
                     // World matrix is rotation then position, so each candy spins about its own
                     // centre before it is moved.
-                    SetupCamera(meshShader, r * b, new Vector3(0, 0, 200f),
-                        new Vector3(0, 20, 0), Vector3.UnitY, 35, (float)1.33);
+                    SetupCamera(meshShader, rotation * position, new Vector3(0, 0, 200f),
+                        new Vector3(0, 20, 0), Vector3.UnitY, 35, 1.33f);
 
                     instance.CandyMesh.Draw(meshShader);
 
@@ -266,7 +266,7 @@ namespace LorneRel.Effects
             m *= Matrix.Scaling(1 + candyBeatScale, 1 + candyBeatScale, 1 + candyBeatScale);
 
             SetupCamera(meshShader, rot3 * m, new Vector3(0, 0, 100f),
-                new Vector3(0, 0, 0), Vector3.UnitY, 35, (float)1.33);
+                new Vector3(0, 0, 0), Vector3.UnitY, 35, 1.33f);
 
             // The top candy appears only after ten takts, while its offset animation is already
             // running.
@@ -320,7 +320,7 @@ namespace LorneRel.Effects
                     Matrix.RotationY((float)Math.Sin(effectTime / 2) / 2.0f);
 
                 SetupCamera(meshShader, rot3 * m, new Vector3(0f, 3, -9),
-                new Vector3(0, 2, 0), Vector3.UnitY, 45, (float)1.3);
+                new Vector3(0, 2, 0), Vector3.UnitY, 45, 1.3f);
 
                 device.SetRenderState(RenderState.CullMode, SlimDX.Direct3D9.Cull.None);
 
@@ -352,7 +352,7 @@ namespace LorneRel.Effects
                     Matrix.RotationY((float)Math.Sin(effectTime / 2) / 2.0f);
 
                 SetupCamera(meshShader, rot3 * m, new Vector3(0f, 3, -9),
-                new Vector3(0, 2, 0), Vector3.UnitY, 45, (float)1.3);
+                new Vector3(0, 2, 0), Vector3.UnitY, 45, 1.3f);
 
                 device.SetRenderState(RenderState.CullMode, SlimDX.Direct3D9.Cull.None);
 

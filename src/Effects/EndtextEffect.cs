@@ -167,11 +167,11 @@ namespace LorneRel.Effects
                 {
                     cm.GetPosition(effectTime);
 
-                    float outter = DemoUtil.TimeFade((GetBeat(demoTime) % 1), 0.5f, 0.5f, 0.5f);
+                    float beatPulse = DemoUtil.TimeFade((GetBeat(demoTime) % 1), 0.5f, 0.5f, 0.5f);
 
                     // Time is nudged forward by up to 0.06 on each beat, so candy motion pulses
                     // with the music.
-                    float beatTime = demoTime + (outter * 0.06f);
+                    float beatTime = demoTime + (beatPulse * 0.06f);
 
                     // Once a candy rises past respawnY it is respawned at beatTime, so the loop of
                     // instances never runs dry.

@@ -253,7 +253,7 @@ namespace LorneRel.Effects {
 		public override void Render(float demoTime, float effectTime, float elapsedTime) {
 			// GetBeat % 1 climbs from 0 to 1 within each beat, so the envelope falls from 1 to 0
 			// and modulates a fast sine; at beat 3.25 the amplitude is 0.75.
-			float glow = (float)Math.Max(1.0f-GetBeat(demoTime) % 1.0f, 0f) * (float)Math.Sin(demoTime*50f);
+			float glow = Math.Max(1.0f-GetBeat(demoTime) % 1.0f, 0f) * (float)Math.Sin(demoTime*50f);
 			
             meshShader.SetValue<float>("MaxDepth", maxDepth);
             meshShader.SetValue<float>("FilterRadiusUV", filterRadiusUV);

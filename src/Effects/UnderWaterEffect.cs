@@ -68,7 +68,7 @@ namespace LorneRel.Effects
         /// </summary>
         public Color4 FillPosition(Vector2 coordinate, Vector2 texelSize)
         {
-            return new Color4((float)1, (float)r.NextDouble() * 5 - 1, (float)r.NextDouble() * 5 - 1, (float)r.NextDouble() * 5 - 1);
+            return new Color4(1, (float)r.NextDouble() * 5 - 1, (float)r.NextDouble() * 5 - 1, (float)r.NextDouble() * 5 - 1);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace LorneRel.Effects
         /// </summary>
         public Color4 FillPosition2(Vector2 coordinate, Vector2 texelSize)
         {
-            return new Color4((float)1, ((float)r.NextDouble() * 1 - 0.5f) / 2, ((float)r.NextDouble() * 1 - 0.5f) / 2, ((float)r.NextDouble() * 1 - 0.5f) / 2);
+            return new Color4(1, ((float)r.NextDouble() * 1 - 0.5f) / 2, ((float)r.NextDouble() * 1 - 0.5f) / 2, ((float)r.NextDouble() * 1 - 0.5f) / 2);
         }
 
 
@@ -86,12 +86,12 @@ namespace LorneRel.Effects
         /// </summary>
         public Color4 FillVelocity(Vector2 coordinate, Vector2 texelSize)
         {
-            return new Color4((float)1, 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1));
+            return new Color4(1, 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1));
         }
 
         public Color4 FillVelocity2(Vector2 coordinate, Vector2 texelSize)
         {
-            return new Color4((float)1, 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1));
+            return new Color4(1, 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1), 0.01f * ((float)r.NextDouble() * 2 - 1));
         }
 
 
@@ -137,7 +137,7 @@ namespace LorneRel.Effects
                 {
                     for (int j = 0; j < pTextureSize; j++)
                     {
-                        points.Write(new Vector3((float)j / (float)pTextureSize, (float)i / (float)pTextureSize, 15));
+                        points.Write(new Vector3((float)j / pTextureSize, (float)i / pTextureSize, 15));
                         // Gives each particle a small random tint in [0, 0.02).
                         float rc = (float)r.NextDouble() * 1 / 50f;
                         points.Write(new Color4(1, rc, rc, rc).ToArgb());
@@ -155,7 +155,7 @@ namespace LorneRel.Effects
                     {
                         // Same layout as the first buffer; only the constant z differs (50 here,
                         // 15 above).
-                        points.Write(new Vector3((float)j / (float)pTextureSize, (float)i / (float)pTextureSize, 50));
+                        points.Write(new Vector3((float)j / pTextureSize, (float)i / pTextureSize, 50));
                         float rc = (float)r.NextDouble() * 1 / 50f;
                         points.Write(new Color4(1, rc, rc, rc).ToArgb());
                     }

@@ -63,7 +63,7 @@ namespace LorneRel.Effects {
 						// Each vertex carries its texel coordinate, k/size and j/size in [0, 1),
 						// rather than a world position; for size 128, texel (3, 5) gives (0.0234,
 						// 0.0391, 0).
-						stream.Write<Vector3>(new Vector3((float)k / (float)pTextureSize, (float)j / (float)pTextureSize, 0f));
+						stream.Write<Vector3>(new Vector3((float)k / pTextureSize, (float)j / pTextureSize, 0f));
 						// Only a random tint per particle is stored here; the render technique
 						// reads the actual position from PositionTexture.
 						stream.Write<int>(new Color(1f, (float)this.r.NextDouble() * 1f, (float)this.r.NextDouble() * 1f, (float)this.r.NextDouble() * 1f).ToArgb());
