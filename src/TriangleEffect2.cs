@@ -20,20 +20,20 @@ namespace LorneRel
 		Texture tempTex;
 		Texture screenTex;
 
-		float test;			// A test parameter
+		float cameraX;		// The x of the camera's look-at target
 		float twist;		// A twist parameter
 
 		Color4 clearColor;
 		string text;
 
 		/// <summary>
-		/// The slider drives test, which moves the camera's look-at target along x.
+		/// The slider drives cameraX, which moves the camera's look-at target along x.
 		/// </summary>
 		[Editor.ControlFloatSlider(-20, 20)]
 		public float CameraX
 		{
-			set { this.test = value; }
-			get { return this.test; }
+			set { this.cameraX = value; }
+			get { return this.cameraX; }
 		}
 
 		[Editor.ControlFloatSlider(-1, 1)]
@@ -77,7 +77,7 @@ namespace LorneRel
 			
 			screenTex = new Texture(device, textureWidth, textureHeight, 1, Usage.RenderTarget, Format.A16B16G16R16F, Pool.Default);
 			
-			test = 0;
+			cameraX = 0;
 			twist = 1.0f;
 			// The alpha is 0, so the cleared background is transparent when the result is blended
 			// to the screen.
@@ -120,7 +120,7 @@ namespace LorneRel
 				effect.Begin();
 				effect.BeginPass(0);
 
-				Matrix view = Matrix.LookAtLH(new Vector3(0.0f, 0.0f, 100.0f), new Vector3(test, 0, 0), Vector3.UnitY);
+				Matrix view = Matrix.LookAtLH(new Vector3(0.0f, 0.0f, 100.0f), new Vector3(cameraX, 0, 0), Vector3.UnitY);
 				Matrix proj = Matrix.PerspectiveFovLH((float)(35d * Math.PI / 180), 1.33f, 0.1f, 3000f);
 
 				effect.SetValue("CameraPosition", new Vector3(0.0f, 0.0f, 100.0f));

@@ -43,7 +43,7 @@ namespace LorneRel.Editor
             else
                 xPos = ((rcRange.Width - TickerSize.Width) * (Value - Minimum) / (Maximum - Minimum)) + rcRange.Left;
 
-            RectangleF ticker = new RectangleF(xPos, 0, 10, Height);
+            RectangleF ticker = new RectangleF(xPos, 0, TickerSize.Width, Height);
 
             e.Graphics.FillRectangle(Brushes.White, ticker);
         }

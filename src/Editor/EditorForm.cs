@@ -57,7 +57,7 @@ namespace LorneRel.Editor
             Panel = new FlowLayoutPanel();
             // The trackbar keeps its own height, so the panel starts where the seek bar ends.
             Panel.Location = new Point(0, SeekBar.Bottom);
-            Panel.Size = new Size(310, ClientSize.Height - SeekBar.Bottom);
+            Panel.Size = new Size(ClientSize.Width, ClientSize.Height - SeekBar.Bottom);
             Panel.FlowDirection = FlowDirection.TopDown;
             Panel.WrapContents = false;
             Panel.AutoScroll = true;
