@@ -63,14 +63,12 @@ namespace LorneRel
                 {
                     byte[] buffer = new byte[512];
                     int read = -1;
-                    int total = 0;
                     // Loops until Read returns 0; each 512-byte chunk is appended to the stream
                     // using only the count actually read.
                     while (read != 0)
                     {
                         read = stream.Read(buffer, 0, buffer.Length);
                         ms.Write(buffer, 0, read);
-                        total += read;
                     }
 
                     WaveFormat format = new WaveFormat();
